@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace PreInstallChecker
+{
+    public partial class App : Application
+    {
+    }
+}

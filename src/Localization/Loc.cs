@@ -14,6 +14,13 @@ namespace PreInstallChecker.Localization
         public static string T(string en, string vi) => Current == AppLanguage.Vietnamese ? vi : en;
     }
 
+    /// <summary>English comes first, so it is the default and index 0 of the language selector.</summary>
+    public enum AppLanguage
+    {
+        English,
+        Vietnamese
+    }
+
     /// <summary>Every piece of text the window shows. Check definitions live in CheckEvaluator.</summary>
     public sealed class UiStrings
     {

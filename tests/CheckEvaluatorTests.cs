@@ -109,7 +109,8 @@ namespace PreInstallChecker.Tests
         [InlineData(2, true, CheckStatus.Pass)]
         [InlineData(3, true, CheckStatus.Warning)]
         [InlineData(1, false, CheckStatus.Info)]
-        public void BitLockerWarnsOnlyWithSecureBootOn(int? protection, bool? secureBoot, CheckStatus status)
+        [InlineData(1, null, CheckStatus.Warning)]
+        public void BitLockerWarnsUnlessSecureBootIsOff(int? protection, bool? secureBoot, CheckStatus status)
         {
             var r = CheckEvaluator.BitLocker(new SystemSnapshot
             {

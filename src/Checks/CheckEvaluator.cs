@@ -498,9 +498,9 @@ namespace PreInstallChecker.Checks
                 return new CheckResult("bitlocker", title, CheckStatus.Pass,
                     Localization.Loc.T("Off or suspended", "Tắt hoặc đang tạm dừng"), impact, null);
 
-            // The Warning with preparation steps appears only when Secure Boot is known to be on.
-            // If Secure Boot is off or unknown, the method falls through to the Info result.
-            if (s.SecureBootEnabled == true)
+            // The Warning with preparation steps appears unless Secure Boot is known to be off:
+            // an unknown state may still be on, and the key is lost data if it is.
+            if (s.SecureBootEnabled != false)
                 return new CheckResult("bitlocker", title, CheckStatus.Warning,
                     Localization.Loc.T("On — prepare before turning off Secure Boot", "Đang bật — cần chuẩn bị trước khi tắt Secure Boot"),
                     impact,

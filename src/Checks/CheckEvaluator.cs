@@ -313,13 +313,12 @@ namespace PreInstallChecker.Checks
                 "Máy quản lý bởi tổ chức (Intune, Device Guard) hoặc Windows ở S mode có chính sách Code Integrity riêng, chỉ cho phép "
                 + "phần mềm/driver trong danh sách — RENBENEXBoxPlus sẽ bị chặn bất kể Secure Boot.");
 
-            CodeIntegrityOptions ci;
             // Without CiOptions the policy state is unknown. It is reported as Info so the verdict
             // is not affected.
             if (s.CiOptions == null)
                 return new CheckResult("wdac", title, CheckStatus.Info, Unknown, impact, null);
 
-            ci = s.CiOptions.Value;
+            var ci = s.CiOptions.Value;
 
             bool enforced = ci.HasFlag(CodeIntegrityOptions.UmciEnabled);
 
@@ -460,19 +459,18 @@ namespace PreInstallChecker.Checks
             var title = Localization.Loc.T("Free space on " + s.SystemDrive, "Dung lượng trống ổ " + s.SystemDrive);
             var impact = Localization.Loc.T("The installer needs about 1 GB; each Windows VM needs another 20–40 GB for its virtual disk.",
                 "Bộ cài cần khoảng 1 GB; mỗi máy ảo Windows cần thêm 20–40 GB cho ổ đĩa ảo.");
-            ulong free;
             // Null free space gives Info, not Fail, so a failed query cannot block the verdict.
             if (s.SystemDriveFreeBytes == null)
                 return new CheckResult("disk", title, CheckStatus.Info, Unknown, impact, null);
 
-            free = s.SystemDriveFreeBytes.Value;
+            var free = s.SystemDriveFreeBytes.Value;
             // For example, 16,106,127,360 free bytes show as "15 GB" and fall in the 2–20 GiB
             // Warning tier.
             string detail = string.Format("{0:0.#} GB", free / (double)GiB);
             if (free < 2 * GiB)
                 return new CheckResult("disk", title, CheckStatus.Fail, detail, impact,
                     Localization.Loc.T("Free up at least 2 GB on the system drive.", "Giải phóng ít nhất 2 GB trên ổ hệ thống."));
-            if (free < 20UL * GiB)
+            if (free < 20 * GiB)
                 return new CheckResult("disk", title, CheckStatus.Warning, detail, impact,
                     Localization.Loc.T("Installation works, but keep VMs on another drive with plenty of free space.",
                         "Cài được, nhưng nên để máy ảo ở ổ khác còn nhiều chỗ trống."));
@@ -580,7 +578,7 @@ namespace PreInstallChecker.Checks
                 case CheckStatus.Fail:    return Localization.Loc.T("FAIL", "KHÔNG ĐẠT");
                 // An undefined status value throws here instead of being shown with an empty
                 // label.
-                default: throw new ArgumentOutOfRangeException("status");
+                default: throw new ArgumentOutOfRangeException(nameof(status));
             }
         }
     }

@@ -62,15 +62,12 @@ namespace PreInstallChecker.Views
 
         private void OnRebootToFirmware(object sender, RoutedEventArgs e)
         {
-            // Kept in a constant only to make the call below easier to read; Loc.T still picks the
-            // Vietnamese text when that language is selected.
-            const string rebootText = "The PC will restart IMMEDIATELY into the UEFI settings screen. " +
-                "Save any open work before continuing.\n\n" +
-                "If BitLocker is on for the system drive: save the recovery key and suspend BitLocker first " +
-                "(see the BitLocker item), otherwise Windows will ask for the recovery key after Secure Boot is turned off.\n\n" +
-                "In UEFI: find Security or Boot → Secure Boot → Disabled → Save & Exit.\n\nRestart now?";
             var answer = MessageBox.Show(this,
-                Loc.T(rebootText,
+                Loc.T("The PC will restart IMMEDIATELY into the UEFI settings screen. " +
+                    "Save any open work before continuing.\n\n" +
+                    "If BitLocker is on for the system drive: save the recovery key and suspend BitLocker first " +
+                    "(see the BitLocker item), otherwise Windows will ask for the recovery key after Secure Boot is turned off.\n\n" +
+                    "In UEFI: find Security or Boot → Secure Boot → Disabled → Save & Exit.\n\nRestart now?",
                     "Máy sẽ khởi động lại NGAY vào màn hình cài đặt UEFI. Lưu lại công việc đang mở trước khi tiếp tục.\n\n" +
                     "Nếu ổ hệ thống bật BitLocker: hãy lưu recovery key và tạm dừng BitLocker trước (xem mục BitLocker), " +
                     "nếu không Windows sẽ đòi recovery key sau khi tắt Secure Boot.\n\n" +

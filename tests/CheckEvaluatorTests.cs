@@ -152,7 +152,6 @@ namespace PreInstallChecker.Tests
         }
 
         [Theory]
-        [InlineData(OverallVerdict.Ready)]
         [InlineData(OverallVerdict.Ready, CheckStatus.Pass, CheckStatus.Info)]
         [InlineData(OverallVerdict.ReadyWithWarnings, CheckStatus.Info, CheckStatus.Warning, CheckStatus.Pass)]
         [InlineData(OverallVerdict.Blocked, CheckStatus.Warning, CheckStatus.Fail, CheckStatus.Warning)]

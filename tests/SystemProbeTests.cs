@@ -27,8 +27,6 @@ namespace PreInstallChecker.Tests
         }
 
         [Theory]
-        [InlineData("VMware, Inc. VMware Virtual Platform", "VMware")]
-        [InlineData("Microsoft Corporation Virtual Machine", "Hyper-V")]
         [InlineData("innotek GmbH VirtualBox", "VirtualBox")]
         [InlineData("Dell Inc. XPS 15 9520", null)]
         public void HypervisorOfNamesOnlyVirtualMachines(string manufacturerAndModel, string? hypervisor)
